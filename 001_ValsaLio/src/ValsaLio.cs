@@ -51,7 +51,7 @@ namespace ValsaLio
         {
             ConnectionInfo myConn = new ConnectionInfo();
             RegistryKey myReg;
-            RegistryKey HKLM = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey HKLM = Registry.LocalMachine;
             int intPtr = IntPtr.Size;
             string sRegLoc = "";
             // A 4-byte pointer means a 32-bit process, which reads the key directly; a 64-bit
