@@ -604,6 +604,7 @@ namespace ValsaLio
 									// file.
 									MailMessage message1 = new MailMessage(CInfo.SMTPFromAddress, strAdd2);
 									message1.Subject = "Dralanix Automated Report - " + RptCategory + ":" + RptDesc;
+									message1.Body = "";
 
 									att = new Attachment(strExportFilePath);
 									message1.Attachments.Add(att);

@@ -197,7 +197,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 
         public void PrintToPrinter(int nCopies, bool collated, int startPageN, int endPageN)
         {
-            Console.Write("Printer " + PrintOptions.PrinterName + ":" + Environment.NewLine + Render(": ", Environment.NewLine));
+            Console.Write("Printer " + (PrintOptions.PrinterName == "" ? "(default)" : PrintOptions.PrinterName) + ":" + Environment.NewLine + Render(": ", Environment.NewLine));
             Console.Out.Flush();
         }
 
