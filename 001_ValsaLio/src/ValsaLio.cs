@@ -162,7 +162,7 @@ namespace ValsaLio
 
                 // Paths.ini is optional; without it, files are not kept, and no daily restart
                 // happens.
-                string selGetLocation = AppDomain.CurrentDomain.BaseDirectory + "Paths.ini";
+                string selGetLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Paths.ini");
 
                 if (System.IO.File.Exists(selGetLocation))
                 {

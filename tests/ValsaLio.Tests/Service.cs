@@ -16,8 +16,8 @@ namespace ValsaLio.Tests
         public static readonly string Root = FindRoot();
         public static readonly string MailDir = Path.Combine(Root, ".run", "mail", "new");
 
-        /// <summary>The registry's Reports and Custom folders are relative to the project's root.</summary>
-        public TestService() => Directory.SetCurrentDirectory(Root);
+        /// <summary>The registry's Reports and Custom folders are relative to the service's working folder, its exe's.</summary>
+        public TestService() => Directory.SetCurrentDirectory(Path.Combine(Root, "001_ValsaLio", "bin", "Debug", "net48"));
 
         public void Start()
         {
@@ -89,8 +89,8 @@ namespace ValsaLio.Tests
         public static List<string> Events(HashSet<string> before)
         {
             return EventFiles().Where(f => !before.Contains(f))
-                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
-                .Select(f => File.ReadAllText(f).Split(new[] { "ReplacementStrings: 1\n" }, StringSplitOptions.None).Last().Trim())
+                .OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
+                .Select(f => File.ReadAllText(f).Split(new[] { "ReplacementStrings: 1\n" }, StringSplitOptions.None).Last().Trim().TrimEnd('\0'))
                 .ToList();
         }
 

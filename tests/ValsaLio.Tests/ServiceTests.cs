@@ -47,7 +47,7 @@ namespace ValsaLio.Tests
 
             service.Tick();
 
-            Assert.Contains("Report: stubs\\Reports\\Sales.rpt", File.ReadAllText(Path.GetTempPath() + "Sales.txt"));
+            Assert.Contains("Report: ..\\..\\..\\..\\stubs\\Reports\\Sales.rpt", File.ReadAllText(Path.GetTempPath() + "Sales.txt"));
             Assert.False(File.Exists(Path.GetTempPath() + "Later.txt"));
         }
 
@@ -58,7 +58,7 @@ namespace ValsaLio.Tests
             TestService.AddReport("Custom", "Stock.rpt");
             File.Delete(Path.GetTempPath() + "Stock.txt");
             service.Tick();
-            Assert.Contains("Report: stubs\\Custom\\Stock.rpt", File.ReadAllText(Path.GetTempPath() + "Stock.txt"));
+            Assert.Contains("Report: ..\\..\\..\\..\\stubs\\Custom\\Stock.rpt", File.ReadAllText(Path.GetTempPath() + "Stock.txt"));
 
             TestService.AddReport("Report", "Sales.rpt");
             File.Delete(Path.GetTempPath() + "Stock.txt");
