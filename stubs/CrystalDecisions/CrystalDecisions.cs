@@ -95,17 +95,21 @@ namespace CrystalDecisions.CrystalReports.Engine
     }
 
     /// <summary>The stand-in's .rpt holds no field list, so a field is made on first use.</summary>
-    public class FormulaFieldDefinitions : SortedDictionary<string, FormulaFieldDefinition>
+    public class FieldDefinitions<T> : SortedDictionary<string, T> where T : new()
     {
-        public new FormulaFieldDefinition this[string name]
+        public new T this[string name]
         {
             get
             {
-                if (!TryGetValue(name, out FormulaFieldDefinition field))
-                    Add(name, field = new FormulaFieldDefinition());
+                if (!TryGetValue(name, out T field))
+                    Add(name, field = new T());
                 return field;
             }
         }
+    }
+
+    public class FormulaFieldDefinitions : FieldDefinitions<FormulaFieldDefinition>
+    {
     }
 
     public class ParameterFieldDefinition
@@ -118,17 +122,8 @@ namespace CrystalDecisions.CrystalReports.Engine
         }
     }
 
-    public class ParameterFieldDefinitions : SortedDictionary<string, ParameterFieldDefinition>
+    public class ParameterFieldDefinitions : FieldDefinitions<ParameterFieldDefinition>
     {
-        public new ParameterFieldDefinition this[string name]
-        {
-            get
-            {
-                if (!TryGetValue(name, out ParameterFieldDefinition field))
-                    Add(name, field = new ParameterFieldDefinition());
-                return field;
-            }
-        }
     }
 
     public class DataDefinition

@@ -67,6 +67,8 @@ DO $$ BEGIN
   CREATE OPERATOR = (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = bool_eq_int);
   CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = text_plus);
 EXCEPTION WHEN duplicate_function OR duplicate_object THEN NULL; END $$;
+-- An integer goes into a bit (boolean) column, as in SQL Server.
+UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'integer'::regtype AND casttarget = 'boolean'::regtype;
 CREATE OR REPLACE FUNCTION object_id(text) RETURNS integer LANGUAGE sql STABLE AS
   'SELECT c.oid::integer FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace
    WHERE n.nspname = ''public'' AND c.relname = lower(btrim(regexp_replace($1, ''^.*\.'', ''''), ''[]''))';
