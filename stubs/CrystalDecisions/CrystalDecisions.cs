@@ -72,11 +72,8 @@ namespace CrystalDecisions.CrystalReports.Engine
 {
     public class Table
     {
-        public TableLogOnInfo LogOnInfo { get; private set; }
-
         public void ApplyLogOnInfo(TableLogOnInfo logOnInfo)
         {
-            LogOnInfo = logOnInfo;
         }
     }
 

@@ -91,8 +91,7 @@ CREATE OR REPLACE VIEW dbo.syscolumns AS
         {
             sql = Regex.Replace(sql, @"\bbit\b", "boolean", Options);
             sql = Regex.Replace(sql, @"\bdatetime\b", "timestamp(3)", Options);
-            sql = Regex.Replace(sql, @"\bn?varchar\s*\(\s*max\s*\)", "text COLLATE ci", Options);
-            sql = Regex.Replace(sql, @"\b(n?varchar|n?char)\s*\(\s*(\d+)\s*\)", "varchar($2) COLLATE ci", Options);
+            sql = Regex.Replace(sql, @"\bvarchar\s*\(\s*(\d+)\s*\)", "varchar($1) COLLATE ci", Options);
         }
         return sql;
     }
@@ -103,7 +102,6 @@ internal sealed class Session
 {
     private const int PacketSize = 4096;
     private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-    private static readonly Encoding Ansi = Encoding.Latin1;
 
     private readonly TcpClient client;
     private readonly NetworkStream stream;
@@ -132,7 +130,6 @@ internal sealed class Session
                     case 0x10: if (!Login(data, reply)) { Send(reply); return; } break;
                     case 0x01: Batch(data, reply); break;
                     case 0x03: Rpc(data, reply); break;
-                    case 0x06: reply.Done(0xFD, 0x20, 0); break;
                     default: reply.Error(0, "TDS message type " + type + " not supported"); reply.Done(0xFD, 0x02, 0); break;
                 }
                 Send(reply);
@@ -265,54 +262,28 @@ internal sealed class Session
     private static object ReadValue(BinaryReader reader)
     {
         byte type = reader.ReadByte();
+        // SqlClient sends int, bit and datetime values as INTN, BITN and DATETIMN, and strings as NVARCHAR.
         switch (type)
         {
-            case 0x30: return (int)reader.ReadByte();
-            case 0x32: return reader.ReadByte() != 0;
-            case 0x34: return (int)reader.ReadInt16();
-            case 0x38: return reader.ReadInt32();
-            case 0x7F: return reader.ReadInt64();
-            case 0x3E: return reader.ReadDouble();
-            case 0x3D: return ReadDateTime(reader);
-            case 0x26: case 0x68: case 0x6D: case 0x6F:
+            case 0x26: case 0x68: case 0x6F:
                 reader.ReadByte();
                 int length = reader.ReadByte();
                 if (length == 0) return null;
                 if (type == 0x68) return reader.ReadByte() != 0;
-                if (type == 0x6F) return ReadDateTime(reader);
-                if (type == 0x6D) return length == 4 ? reader.ReadSingle() : reader.ReadDouble();
-                return length switch { 1 => (int)reader.ReadByte(), 2 => (int)reader.ReadInt16(), 4 => reader.ReadInt32(), _ => reader.ReadInt64() };
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
-                ushort max = reader.ReadUInt16();
-                reader.ReadBytes(5);
-                byte[] bytes = max == 0xFFFF ? ReadPlp(reader) : ReadShortBytes(reader);
-                if (bytes == null) return null;
-                return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(bytes) : Ansi.GetString(bytes);
+                if (type == 0x6F)
+                {
+                    int days = reader.ReadInt32();
+                    uint ticks = reader.ReadUInt32();
+                    return new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0));
+                }
+                return length == 4 ? reader.ReadInt32() : reader.ReadInt64();
+            case 0xE7:
+                reader.ReadBytes(2 + 5);
+                ushort bytes = reader.ReadUInt16();
+                return bytes == 0xFFFF ? null : Encoding.Unicode.GetString(reader.ReadBytes(bytes));
             default:
                 throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));
         }
-    }
-
-    private static DateTime ReadDateTime(BinaryReader reader)
-    {
-        int days = reader.ReadInt32();
-        uint ticks = reader.ReadUInt32();
-        return new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0));
-    }
-
-    private static byte[] ReadShortBytes(BinaryReader reader)
-    {
-        ushort length = reader.ReadUInt16();
-        return length == 0xFFFF ? null : reader.ReadBytes(length);
-    }
-
-    private static byte[] ReadPlp(BinaryReader reader)
-    {
-        if (reader.ReadUInt64() == ulong.MaxValue) return null;
-        var bytes = new MemoryStream();
-        for (int chunk; (chunk = reader.ReadInt32()) != 0;)
-            bytes.Write(reader.ReadBytes(chunk));
-        return bytes.ToArray();
     }
 
     private void Execute(string sql, List<NpgsqlParameter> parameters, Tokens reply, bool procedure)
@@ -339,7 +310,7 @@ internal sealed class Session
         }
         catch (Exception ex) when (ex is NpgsqlException || ex is InvalidOperationException || ex is NotSupportedException)
         {
-            reply.Error(ex is PostgresException pg && pg.SqlState == "42P01" ? 208 : 50000, ex.Message);
+            reply.Error(50000, ex.Message);
             reply.Done(procedure ? (byte)0xFE : (byte)0xFD, 0x02, 0);
         }
     }
@@ -354,7 +325,6 @@ internal sealed class Session
             if (type == typeof(int) || type == typeof(short) || type == typeof(long)) reply.Byte(0x26).Byte(4);
             else if (type == typeof(bool)) reply.Byte(0x68).Byte(1);
             else if (type == typeof(DateTime)) reply.Byte(0x6F).Byte(8);
-            else if (type == typeof(double) || type == typeof(float) || type == typeof(decimal)) reply.Byte(0x6D).Byte(8);
             else reply.Byte(0xE7).UShort(8000).Bytes(Collation);
             reply.BVarChar(reader.GetName(i));
         }
@@ -384,10 +354,6 @@ internal sealed class Session
                     var time = (DateTime)value;
                     reply.Byte(8).Int((time.Date - new DateTime(1900, 1, 1)).Days).Int((int)Math.Round(time.TimeOfDay.TotalMilliseconds * 3 / 10));
                 }
-            }
-            else if (type == typeof(double) || type == typeof(float) || type == typeof(decimal))
-            {
-                if (isNull) reply.Byte(0); else reply.Byte(8).Bytes(BitConverter.GetBytes(Convert.ToDouble(value)));
             }
             else if (isNull) reply.UShort(0xFFFF);
             else
