@@ -136,6 +136,8 @@ namespace ValsaLio
 						RptDesc = RpReader.GetString(19);
 					}
 				}
+				RpReader.Close();
+				RpCnn.Close();
 				// With AutoGenerateName set, ExportFileName is used as a folder. Otherwise it is
 				// the path without extension.
 				if(ExportFileName == "")
@@ -201,11 +203,13 @@ namespace ValsaLio
 
 				switch (sqlType) 
 				{
-					//varchar, text, char, nvarchar, bit
+					//varchar, text, char, nvarchar, nchar, ntext, bit
 					case 167:
 					case 35:
 					case 175:
 					case 231:
+					case 239:
+					case 99:
 					case 104:
 					{
 						IsRange1Numeric = false;
@@ -240,11 +244,13 @@ namespace ValsaLio
 
 				switch (sqlType) 
 				{
-					//varchar, text, char, nvarchar, bit
+					//varchar, text, char, nvarchar, nchar, ntext, bit
 					case 167:
 					case 35:
 					case 175:
 					case 231:
+					case 239:
+					case 99:
 					case 104:
 					{
 						IsRange2Numeric = false;
@@ -319,7 +325,7 @@ namespace ValsaLio
 					if (strSelectFormula == "\r\n")
 						strSelectFormula = "";
 
-					if ((StartDt.Length > 0 || EndDt.Length > 0) && RptDateField != "") 
+					if ((StartDt.Length > 0 && EndDt.Length > 0) && RptDateField != "") 
 					{
 						if (strSelectFormula.Length > 0)
 							strSelectFormula = strSelectFormula + " and ";
@@ -465,12 +471,12 @@ namespace ValsaLio
                         myExportOptions.ExportDestinationType = ExportDestinationType.DiskFile;
 						PDO.DiskFileName = strExportFilePath;
 
-                        // Delimiter "\n" ends each record. The separator between values is ",",
+                        // Delimiter '"' encloses each value. The separator between values is ",",
                         // "|" or a tab, depending on the type.
                         if ((ExportFileType == "Csv") || (ExportFileType == "CharacterSeparated") || (ExportFileType == "TabSeparated"))
                         {
                             CharacterSeparatedValuesFormatOptions DFO = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
-                            DFO.Delimiter = "\n";
+                            DFO.Delimiter = "\"";
 
                             if (ExportFileType == "Csv")
                                 DFO.SeparatorText = ",";
@@ -493,10 +499,8 @@ namespace ValsaLio
 					
 						if (AutoGenerateName) 
 						{
-							// This name is appended to ExportFileName with no separator, and
-							// rptName keeps its ".rpt". The emailed file therefore has a different
-							// path from the ToFile export.
-							strExportFilePath = ExportFileName + rptName + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString()+ DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + strFileExt;
+							// The same name as the ToFile export, in the ExportFileName folder.
+							strExportFilePath = ExportFileName + "\\" + rptName.Replace(".rpt", "") + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + DateTime.Now.Year.ToString()+ DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + strFileExt;
 						} 
 						else 
 						{
@@ -515,7 +519,7 @@ namespace ValsaLio
 						if ((ExportFileType == "Csv") || (ExportFileType == "CharacterSeparated") || (ExportFileType == "TabSeparated"))
 						{
 							CharacterSeparatedValuesFormatOptions DFO = ExportOptions.CreateCharacterSeparatedValuesFormatOptions();
-							DFO.Delimiter = "\n";
+							DFO.Delimiter = "\"";
 
 							if (ExportFileType == "Csv")
 								DFO.SeparatorText = ",";
@@ -600,6 +604,8 @@ namespace ValsaLio
 
 								foreach (string strAdd2 in e2)
 								{
+									if (strAdd2 == "")
+										continue;
 									// Each address gets its own message and its own handle on the
 									// file.
 									MailMessage message1 = new MailMessage(CInfo.SMTPFromAddress, strAdd2);
@@ -624,8 +630,9 @@ namespace ValsaLio
 						if (att != null)
 							att.Dispose();
 						
-						// Only the emailed copy is removed. A ToFile export is always kept.
-						if(!CInfo.KeepFiles) 
+						// Only the emailed copy is removed, and not when it is also the ToFile
+						// export. A ToFile export is always kept.
+						if(!CInfo.KeepFiles && !ToFile) 
 						{
 							System.IO.FileInfo fileinfo2 = new System.IO.FileInfo(strExportFilePath);
 							if (fileinfo2.Exists) 

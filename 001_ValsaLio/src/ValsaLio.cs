@@ -103,15 +103,16 @@ namespace ValsaLio
                 string DralaNixVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
                 SqlConnection myVrsnConn = new SqlConnection(myConn.ConnString);
-                SqlCommand myVrsnCmd = new SqlCommand(@"SELECT COUNT(*) FROM Version WHERE Program = 'ValsaLio'", myVrsnConn);
+                SqlCommand myVrsnCmd = new SqlCommand(@"SELECT COUNT(*) FROM Version WHERE Program = 'ValsaLio' AND ComputerName = @ComputerName", myVrsnConn);
+                myVrsnCmd.Parameters.AddWithValue("@ComputerName", Environment.MachineName);
                 myVrsnConn.Open();
                 int iVrsnRow = Convert.ToInt32(myVrsnCmd.ExecuteScalar());
                 myVrsnConn.Close();
 
                 myVrsnCmd.CommandText = @"";
-                // With no ValsaLio row at all, a row for this machine is inserted; otherwise only
-                // the row matching this machine name is updated, so a second machine's first start
-                // updates nothing.
+                myVrsnCmd.Parameters.Clear();
+                // With no ValsaLio row for this machine, one is inserted; otherwise that row is
+                // updated.
                 if (iVrsnRow == 0)
                 {
                     myVrsnCmd.CommandText = @"INSERT Version (Program, ComputerName, Version, LastStartup) VALUES ('ValsaLio', @ComputerName, @Version, GETDATE())";
@@ -257,9 +258,8 @@ namespace ValsaLio
                     cmd.Parameters.AddWithValue("@PrintTime", myDateTime);
                     connCompany.Open();
                     SqlDataReader dr = cmd.ExecuteReader();                    
-                    // The Custom table is queried only when no standard report matches this
-                    // minute. When any Report row matches, custom reports scheduled for the same
-                    // minute are not run.
+                    // The Custom table is queried too, so custom reports scheduled for the same
+                    // minute also run.
                     if (dr.HasRows)
                     {
                         while (dr.Read())
@@ -272,7 +272,6 @@ namespace ValsaLio
                             reportJob.GenerateReport(myConn.RptFile, false, myConn.RptCategory);
                         }
                     }
-                    else
                     {
                         // A second connection is used because the first one still has its reader
                         // open, and the same connection cannot run another command while that
@@ -318,7 +317,6 @@ namespace ValsaLio
                             reportJob.GenerateReport(myConn.RptFile, false, myConn.RptCategory);
                         }
                     }
-                    else
                     {
                         SqlConnection connCompanyCust = new SqlConnection(myConn.ConnString);
                         SqlCommand cmdCustom = new SqlCommand(@"SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Weekly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime AND DayOfWeek = @DayOfWeek", connCompanyCust);
@@ -359,7 +357,6 @@ namespace ValsaLio
                             reportJob.GenerateReport(myConn.RptFile, false, myConn.RptCategory);
                         }
                     }
-                    else
                     {
                         SqlConnection connCompanyCust = new SqlConnection(myConn.ConnString);
                         SqlCommand cmdCustom = new SqlCommand(@"SELECT RTRIM(LTRIM(ISNULL(Name, ''))), RTRIM(LTRIM(ISNULL(MyGroup, ''))) FROM Custom WHERE Monthly = 1 and LEFT(ISNULL(CONVERT(VARCHAR, PrintTime, 108), ''), 5) = @PrintTime AND DayOfMonth = @DayOfMonth", connCompanyCust);

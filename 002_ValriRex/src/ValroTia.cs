@@ -152,7 +152,7 @@ namespace ValriRex
             if (strSelectFormula == "\r\n")
                 strSelectFormula = "";
 
-            if ((myConn.StartDt.Length > 0 || myConn.EndDt.Length > 0) && myConn.RptDateField != "")
+            if ((myConn.StartDt.Length > 0 && myConn.EndDt.Length > 0) && myConn.RptDateField != "")
             {
                 if (strSelectFormula.Length > 0)
                     strSelectFormula = strSelectFormula + " and ";
@@ -189,8 +189,8 @@ namespace ValriRex
 
             if (strSelectFormula.Length > 0)
                 strSelectFormula = strSelectFormula + " and ";
-            //varchar, text, char, nvarchar, bit
-            if (sqlType == 167 || sqlType == 35 || sqlType == 175 || sqlType == 231 || sqlType == 104)
+            //varchar, text, char, nvarchar, nchar, ntext, bit
+            if (sqlType == 167 || sqlType == 35 || sqlType == 175 || sqlType == 231 || sqlType == 239 || sqlType == 99 || sqlType == 104)
                 return strSelectFormula + "{" + strField + "} >= '" + strStart + "' and { " + strField + "} <= '" + strEnd + "'";
             return strSelectFormula + "{" + strField + "} >= " + strStart + " and { " + strField + "} <= " + strEnd;
         }

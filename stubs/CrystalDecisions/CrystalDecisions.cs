@@ -157,7 +157,7 @@ namespace CrystalDecisions.CrystalReports.Engine
             databaseName = database;
         }
 
-        /// <summary>The report as text: a label and a value a line.</summary>
+        /// <summary>The report as text: a label and a value a line, each enclosed in the delimiter.</summary>
         public string Render(string separator, string delimiter)
         {
             var lines = new List<string[]>
@@ -175,21 +175,24 @@ namespace CrystalDecisions.CrystalReports.Engine
 
             var text = new StringBuilder();
             foreach (string[] line in lines)
-                text.Append(line[0]).Append(separator).Append(line[1]).Append(delimiter);
+                text.Append(Enclose(line[0], delimiter)).Append(separator).Append(Enclose(line[1], delimiter)).Append(Environment.NewLine);
             return text.ToString();
         }
+
+        private static string Enclose(string value, string delimiter) =>
+            delimiter == "" ? value : delimiter + value.Replace(delimiter, delimiter + delimiter) + delimiter;
 
         public void Export(ExportOptions options)
         {
             var fileOptions = (DiskFileDestinationOptions)options.ExportDestinationOptions;
             var csv = options.ExportFormatOptions as CharacterSeparatedValuesFormatOptions;
             File.WriteAllText(fileOptions.DiskFileName,
-                csv == null ? Render(": ", Environment.NewLine) : Render(csv.SeparatorText, csv.Delimiter));
+                csv == null ? Render(": ", "") : Render(csv.SeparatorText, csv.Delimiter));
         }
 
         public void PrintToPrinter(int nCopies, bool collated, int startPageN, int endPageN)
         {
-            Console.Write("Printer " + (PrintOptions.PrinterName == "" ? "(default)" : PrintOptions.PrinterName) + ":" + Environment.NewLine + Render(": ", Environment.NewLine));
+            Console.Write("Printer " + (PrintOptions.PrinterName == "" ? "(default)" : PrintOptions.PrinterName) + ":" + Environment.NewLine + Render(": ", ""));
             Console.Out.Flush();
         }
 
@@ -226,7 +229,7 @@ namespace CrystalDecisions.Windows.Forms
             set
             {
                 reportSource = value;
-                Text = ((ReportDocument)value).Render(": ", Environment.NewLine);
+                Text = ((ReportDocument)value).Render(": ", "");
             }
         }
     }

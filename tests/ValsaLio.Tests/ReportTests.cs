@@ -22,10 +22,10 @@ namespace ValsaLio.Tests
 
             service.Tick();
 
-            Assert.Equal("Report,..\\..\\..\\..\\stubs\\Reports\\Sales.rpt\nServer,127.0.0.1,14330\nDatabase,dralanix\nParameter name,Test Co\n" +
-                "Record selection formula,{Vend.Name} <> \"\" and {Report.PrintTime} in Date(DateTime(2026,1,5, 0, 0, 0)) to Date(DateTime(2026,2,3, 0, 0, 0))" +
-                " and {Report.DayOfMonth} >= 1 and { Report.DayOfMonth} <= 15 and {Vend.MyNo} >= 'V1' and { Vend.MyNo} <= 'V9'\n" +
-                "Formula subtitle,\"From 01/05/2026 to 02/03/2026\"\n", File.ReadAllText(Temp + "Sales.csv"));
+            Assert.Equal("\"Report\",\"..\\..\\..\\..\\stubs\\Reports\\Sales.rpt\"\n\"Server\",\"127.0.0.1,14330\"\n\"Database\",\"dralanix\"\n\"Parameter name\",\"Test Co\"\n" +
+                "\"Record selection formula\",\"{Vend.Name} <> \"\"\"\" and {Report.PrintTime} in Date(DateTime(2026,1,5, 0, 0, 0)) to Date(DateTime(2026,2,3, 0, 0, 0))" +
+                " and {Report.DayOfMonth} >= 1 and { Report.DayOfMonth} <= 15 and {Vend.MyNo} >= 'V1' and { Vend.MyNo} <= 'V9'\"\n" +
+                "\"Formula subtitle\",\"\"\"From 01/05/2026 to 02/03/2026\"\"\"\n", File.ReadAllText(Temp + "Sales.csv"));
         }
 
         [Theory]
@@ -48,6 +48,40 @@ namespace ValsaLio.Tests
             Assert.Contains("Formula subtitle: \"From " + start.ToShortDateString() + " to " + end.ToShortDateString() + "\"", text);
         }
 
+        [Fact]
+        public void OneStoredDateLeavesTheDateFilterOut()
+        {
+            TestService.Started();
+            TestService.AddReport("Custom", "Stock.rpt", ("DateField", "Custom.PrintTime"), ("AStartDate", new DateTime(2026, 1, 5)));
+            new ConnectionInfo().RptFile = "Stock.rpt";
+            File.Delete(Temp + "Stock.txt");
+
+            new ReportGenerationThread().GenerateReport("Stock.rpt", true, "Tests");
+
+            Assert.Contains("Record selection formula: " + Environment.NewLine, File.ReadAllText(Temp + "Stock.txt"));
+        }
+
+        [Fact]
+        public void ReportRunReturnsItsConnections()
+        {
+            TestService.Started();
+            TestService.AddReport("Custom", "Stock.rpt");
+            var info = new ConnectionInfo();
+            string pooled = info.ConnString;
+            info.ConnString = pooled + ";Max Pool Size=1;Connect Timeout=5";
+            info.RptFile = "Stock.rpt";
+            File.Delete(Temp + "Stock.txt");
+            try
+            {
+                new ReportGenerationThread().GenerateReport("Stock.rpt", true, "Tests");
+            }
+            finally
+            {
+                info.ConnString = pooled;
+            }
+            Assert.True(File.Exists(Temp + "Stock.txt"));
+        }
+
         [Theory]
         [InlineData("PDF", ".pdf")]
         [InlineData("Text", ".txt")]
@@ -68,15 +102,16 @@ namespace ValsaLio.Tests
         }
 
         [Theory]
-        [InlineData("0", false)]
-        [InlineData("1", true)]
-        public void ToEmailMailsEachVendorOrUserAddress(string keepReports, bool kept)
+        [InlineData("0", false, false)]
+        [InlineData("1", false, true)]
+        [InlineData("0", true, true)]
+        public void ToEmailMailsEachVendorOrUserAddress(string keepReports, bool toFile, bool kept)
         {
             var service = TestService.Started();
             TestService.WritePaths(keepReports);
-            TestService.Run("INSERT INTO Vend (MyNo, EMail) VALUES ('V1', 'vendor@example.test;buyer@example.test')");
+            TestService.Run("INSERT INTO Vend (MyNo, EMail) VALUES ('V1', 'vendor@example.test;;buyer@example.test;')");
             TestService.Run("INSERT INTO MyUser (MyUser, EMail) VALUES ('V1', 'user-v1@example.test'), ('ADMIN', 'admin@example.test')");
-            TestService.AddReport("Report", "Sales.rpt", ("ToFile", false), ("ToEmail", true), ("EmailAddress", "V1,ADMIN"), ("FileName", Temp + "Mailed"));
+            TestService.AddReport("Report", "Sales.rpt", ("ToFile", toFile), ("ToEmail", true), ("EmailAddress", "V1,ADMIN"), ("FileName", Temp + "Mailed"));
             File.Delete(Temp + "Mailed.txt");
             Directory.CreateDirectory(TestService.MailDir);
             var before = Directory.GetFiles(TestService.MailDir);

@@ -52,18 +52,18 @@ namespace ValsaLio.Tests
         }
 
         [Fact]
-        public void CustomRunsOnlyWhenNoReportIsDue()
+        public void CustomRunsBesideTheReportDue()
         {
             var service = TestService.Started();
-            TestService.AddReport("Custom", "Stock.rpt");
-            File.Delete(Path.GetTempPath() + "Stock.txt");
-            service.Tick();
-            Assert.Contains("Report: ..\\..\\..\\..\\stubs\\Custom\\Stock.rpt", File.ReadAllText(Path.GetTempPath() + "Stock.txt"));
-
             TestService.AddReport("Report", "Sales.rpt");
+            TestService.AddReport("Custom", "Stock.rpt");
+            File.Delete(Path.GetTempPath() + "Sales.txt");
             File.Delete(Path.GetTempPath() + "Stock.txt");
+
             service.Tick();
-            Assert.False(File.Exists(Path.GetTempPath() + "Stock.txt"));
+
+            Assert.True(File.Exists(Path.GetTempPath() + "Sales.txt"));
+            Assert.Contains("Report: ..\\..\\..\\..\\stubs\\Custom\\Stock.rpt", File.ReadAllText(Path.GetTempPath() + "Stock.txt"));
         }
 
         [Theory]
