@@ -14,7 +14,7 @@ pg_ctlcluster 15 main start 2>/dev/null || true
 su postgres -c "psql -Xq -c 'DO \$\$ BEGIN CREATE ROLE root SUPERUSER LOGIN; EXCEPTION WHEN duplicate_object THEN NULL; END \$\$'"
 pkill -f SqlServer.dll || true
 su postgres -c "dropdb --if-exists dralanix && createdb -O root dralanix"
-$STANDIN --postgres "$PG" --load 001_ValsaLio/schema.sql
+$STANDIN --postgres "$PG" --load ValsaLio/schema.sql
 sed "s/@MACHINE@/$(hostname)/" stubs/sample.sql > "$RUN/sample.sql"
 $STANDIN --postgres "$PG" --load "$RUN/sample.sql"
 

@@ -75,7 +75,7 @@ namespace ValriRex.Tests
             foreach (FieldInfo field in typeof(ConnectionInfo).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                 field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             // The registry's Reports folder is relative to the program's own folder, where it starts.
-            Directory.SetCurrentDirectory(Path.Combine(Root, "002_ValriRex", "bin", "Debug", "net48"));
+            Directory.SetCurrentDirectory(Path.Combine(Root, "ValriRex", "bin", "Debug", "net48"));
             string xml = Path.Combine(Application.StartupPath, "Report.xml");
             if (reportXml == null) File.Delete(xml); else File.WriteAllText(xml, reportXml);
 

@@ -17,7 +17,7 @@ namespace ValsaLio.Tests
         public static readonly string MailDir = Path.Combine(Root, ".run", "mail", "new");
 
         /// <summary>The registry's Reports and Custom folders are relative to the service's working folder, its exe's.</summary>
-        public TestService() => Directory.SetCurrentDirectory(Path.Combine(Root, "001_ValsaLio", "bin", "Debug", "net48"));
+        public TestService() => Directory.SetCurrentDirectory(Path.Combine(Root, "ValsaLio", "bin", "Debug", "net48"));
 
         public void Start()
         {
