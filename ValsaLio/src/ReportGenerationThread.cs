@@ -8,8 +8,6 @@ using System.Net.Mail;
 using CrystalDecisions.CrystalReports.Engine;
 using CrystalDecisions.Shared;
 using System.Drawing.Printing;
-using System.Globalization;
-using System.Threading;
 
 namespace ValsaLio
 {
@@ -156,7 +154,6 @@ namespace ValsaLio
 				// whole run goes to the event log.
 				if (RptField1.Length > 0) 
 				{
-					s = new string[2];
 					s = RptField1.Split(delimiter);
 					strTbl1 = s[0];
 					strField1 = s[1];
@@ -229,8 +226,7 @@ namespace ValsaLio
 				// lookup repeats it. The second range filter is skipped in that case anyway.
 				if (RptField2.Length > 0) 
 				{
-					string[] s1 = new string[2];
-					s1 = RptField2.Split(delimiter);
+					string[] s1 = RptField2.Split(delimiter);
 					strTbl1 = s1[0];
 					strField1 = s1[1];
 				}
@@ -696,9 +692,6 @@ namespace ValsaLio
         /// </summary>
         private string CrDateToStr(string strDateIn)
         {
-            CultureInfo CI = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = CI;
-
             DateTime dt1 = Convert.ToDateTime(strDateIn);
             string strDay = dt1.Day.ToString();
             string strMonth = dt1.Month.ToString();

@@ -52,11 +52,10 @@ namespace ValsaLio
             ConnectionInfo myConn = new ConnectionInfo();
             RegistryKey myReg;
             RegistryKey HKLM = Registry.LocalMachine;
-            int intPtr = IntPtr.Size;
             string sRegLoc = "";
             // A 4-byte pointer means a 32-bit process, which reads the key directly; a 64-bit
             // process reads the Wow6432Node copy where 32-bit installers write.
-            if (intPtr == 4)
+            if (IntPtr.Size == 4)
                 sRegLoc = @"Software\Dralanix\Paths";
             else
                 sRegLoc = @"Software\Wow6432Node\Dralanix\Paths";
@@ -168,8 +167,7 @@ namespace ValsaLio
                 if (System.IO.File.Exists(selGetLocation))
                 {
                     StringBuilder strKeep = new StringBuilder(50);
-                    string myPathName = selGetLocation;
-                    GetPrivateProfileString("AutoReports", "keepReports", "", strKeep, 50, myPathName);
+                    GetPrivateProfileString("AutoReports", "keepReports", "", strKeep, 50, selGetLocation);
                     if (strKeep.ToString() == "")
                         myConn.KeepFiles = false;
                     else
@@ -182,7 +180,7 @@ namespace ValsaLio
                     }
 
                     StringBuilder strReset = new StringBuilder(10);
-                    GetPrivateProfileString("AutoReports", "resetTime", "", strReset, 10, myPathName);
+                    GetPrivateProfileString("AutoReports", "resetTime", "", strReset, 10, selGetLocation);
                     myConn.TimeToReset = strReset.ToString();
 
                     // An empty resetTime defaults to 23:59. A value that Convert.ToDateTime cannot
@@ -241,9 +239,7 @@ namespace ValsaLio
 
                 if (CompName.ToUpper() == getCompName && myConn.AutoReportsOff == false)
                 {
-                    DateTime dt;
-                    dt = new DateTime();
-                    dt = System.DateTime.Now;
+                    DateTime dt = System.DateTime.Now;
                     // DayOfWeek counts Sunday as 0, so adding 1 gives 1 for Sunday through 7 for
                     // Saturday. For example, a Wednesday is 3 + 1 = 4, which is the value matched
                     // against the DayOfWeek column.
@@ -408,7 +404,7 @@ namespace ValsaLio
             string strCrypt = string.Empty;
 
             StringBuilder stbcpg = new StringBuilder(10);
-            int GETLOCALE = GetLocaleInfo(GetSystemDefaultLCID(), LOCALE_IDEFAULTANSICODEPAGE, stbcpg, 10);
+            GetLocaleInfo(GetSystemDefaultLCID(), LOCALE_IDEFAULTANSICODEPAGE, stbcpg, 10);
 
             //use the system's default ANSI code page to convert each char in input to its byte value
             foreach (char c in strValue)
@@ -419,7 +415,7 @@ namespace ValsaLio
                 // Convert.ToInt32 throws, and the constructor fails with it.
                 System.Text.Encoding defaultEncoding = System.Text.Encoding.GetEncoding(Convert.ToInt32(stbcpg.ToString()));
                 byte[] ascii = defaultEncoding.GetBytes(cc);
-                int asciiInt = (int)(ascii[0]);
+                int asciiInt = ascii[0];
                 asciiInt = asciiInt - 114;
                 strCrypt = strCrypt + (char)(asciiInt);
             }
