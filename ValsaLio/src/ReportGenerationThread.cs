@@ -377,58 +377,58 @@ namespace ValsaLio
 					// throws. It is set to an empty string when there is no date filter.
 					reportDocument.DataDefinition.FormulaFields["subtitle"].Text = strSubtitle;
 
-					ExportFormatType myExportFormateType = ExportFormatType.NoFormat;
+					ExportFormatType myExportFormatType = ExportFormatType.NoFormat;
 					string strFileExt = "";
 
 					// An unmatched FileType leaves NoFormat and an empty extension.
 					switch (ExportFileType)
 					{
 						case "PDF":
-							myExportFormateType = ExportFormatType.PortableDocFormat;
+							myExportFormatType = ExportFormatType.PortableDocFormat;
 							strFileExt = ".pdf";
 							break;
 						case "Text":
-							myExportFormateType = ExportFormatType.Text;
+							myExportFormatType = ExportFormatType.Text;
 							strFileExt = ".txt";
 							break;
 						case "CharacterSeparated":
-							myExportFormateType = ExportFormatType.CharacterSeparatedValues;
+							myExportFormatType = ExportFormatType.CharacterSeparatedValues;
 							strFileExt = ".txt";
 							break;
 						case "CrystalReportRPT":
-							myExportFormateType = ExportFormatType.CrystalReport;
+							myExportFormatType = ExportFormatType.CrystalReport;
 							strFileExt = ".rpt";
 							break;
 						case "Csv":
-							myExportFormateType = ExportFormatType.CharacterSeparatedValues;
+							myExportFormatType = ExportFormatType.CharacterSeparatedValues;
 							strFileExt = ".csv";
 							break;
 						case "ExcelXLS":
-							myExportFormateType = ExportFormatType.Excel;
+							myExportFormatType = ExportFormatType.Excel;
 							strFileExt = ".xls";
 							break;
 						case "RTF":
-							myExportFormateType = ExportFormatType.RichText;
+							myExportFormatType = ExportFormatType.RichText;
 							strFileExt = ".rtf";
 							break;
 						case "TabSeparated":
-							myExportFormateType = ExportFormatType.CharacterSeparatedValues;
+							myExportFormatType = ExportFormatType.CharacterSeparatedValues;
 							strFileExt = ".txt";
 							break;
 						case "TabSeparatedText":
-							myExportFormateType = ExportFormatType.TabSeperatedText;
+							myExportFormatType = ExportFormatType.TabSeperatedText;
 							strFileExt = ".txt";
 							break;
 						case "WordForWindows":
-							myExportFormateType = ExportFormatType.WordForWindows;
+							myExportFormatType = ExportFormatType.WordForWindows;
 							strFileExt = ".doc";
 							break;
 						case "XML":
-							myExportFormateType = ExportFormatType.Xml;
+							myExportFormatType = ExportFormatType.Xml;
 							strFileExt = ".xml";
 							break;
                         case "Excel (Data Only)":
-                            myExportFormateType = ExportFormatType.ExcelRecord;
+                            myExportFormatType = ExportFormatType.ExcelRecord;
                             strFileExt = ".xls";
                             break;
                     }
@@ -462,7 +462,7 @@ namespace ValsaLio
 						DiskFileDestinationOptions PDO = new DiskFileDestinationOptions();
                         ExportOptions myExportOptions = new ExportOptions();
 
-						myExportOptions.ExportFormatType = myExportFormateType;
+						myExportOptions.ExportFormatType = myExportFormatType;
 
                         myExportOptions.ExportDestinationType = ExportDestinationType.DiskFile;
 						PDO.DiskFileName = strExportFilePath;
@@ -508,7 +508,7 @@ namespace ValsaLio
 
 						ExportOptions myExportOptions = new ExportOptions();
 						myExportOptions.ExportDestinationType = ExportDestinationType.DiskFile;
-						myExportOptions.ExportFormatType = myExportFormateType;
+						myExportOptions.ExportFormatType = myExportFormatType;
 
 						PDO.DiskFileName = strExportFilePath;
 
